@@ -1,0 +1,51 @@
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime.Tasks.MotionX
+{
+	[TaskDescription("Fade the screen to color")]
+	[TaskCategory("MotionX")]
+	public class FadeToColor : Action
+	{
+		private CameraManager camMan;
+		public SharedFloat transitionTime = 1;
+		public SharedColor color = Color.black;
+		public SharedBool waitForCompletion = true;
+		private bool moveComplete;
+
+		public override void OnStart()
+		{
+			camMan = GameManager.instance.GetCameraManager();
+			
+			moveComplete = true;
+			if (waitForCompletion.Value)
+			{
+				moveComplete = false;
+			}
+			
+			if (camMan != null)
+			{
+				camMan.FadeTo(color.Value, transitionTime.Value);
+			}
+			else
+			{
+				Debug.LogError("MotionX.FadeToColor error: no CameraManager found!");
+			}
+		}
+		
+		public override TaskStatus OnUpdate()
+		{
+			if (waitForCompletion.Value && camMan != null)
+			{
+				moveComplete = !camMan.IsFading();
+			}
+			return moveComplete ? TaskStatus.Success : TaskStatus.Running;
+		}
+		
+		public override void OnReset()
+		{
+			transitionTime = 1;
+			color = Color.black;
+			waitForCompletion = true;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime.Tasks.MotionX
+{
+	[TaskDescription("Is Character idle")]
+	[TaskCategory("MotionX.Character")]
+	public class IsIdle : Conditional
+	{
+		public SharedGameObject source;
+		private CharacterControl _source;
+		
+		public override void OnStart()
+		{
+			_source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
+		}
+		
+		public override TaskStatus OnUpdate()
+		{
+			if (_source == null)
+			{
+				return TaskStatus.Failure;
+			}
+
+			return _source.IsIdle() ? TaskStatus.Success : TaskStatus.Failure;
+		}
+		
+		public override void OnReset()
+		{
+			source = null;
+		}
+	}
+}
