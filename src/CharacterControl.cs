@@ -521,15 +521,7 @@ public class CharacterControl : MonoBehaviour
             Debug.LogWarning("No Character right hand set!");
         }
 
-        // add tag recursively to all children
-        if (this.typeTag == CharacterTypeTag.Player)
-        {
-            AddTagRecursively(this.transform, "Player");
-        }
-        else
-        { // NPC
-            AddTagRecursively(this.transform, "NPC");
-        }
+        OnChangeTag();
 
         // If using simple IK, disable full-body IK
         if (disableIK)
@@ -541,6 +533,19 @@ public class CharacterControl : MonoBehaviour
         _gm = (GameManager)GameObject.FindObjectOfType(typeof(GameManager));
 
         FireCreateEvent();
+    }
+
+    void OnChangeTag()
+    {
+        // add tag recursively to all children
+        if (this.typeTag == CharacterTypeTag.Player)
+        {
+            AddTagRecursively(this.transform, "Player");
+        }
+        else
+        { // NPC
+            AddTagRecursively(this.transform, "NPC");
+        }
     }
 
     private Transform[] FindSpineChain(Transform spineRoot)
@@ -1085,7 +1090,7 @@ public class CharacterControl : MonoBehaviour
         _selWeapon.OnWeaponFire += new CharacterItem.CharacterItemEvent(this.onWeaponFire);
         _selWeapon.OnWeaponReload += new CharacterItem.CharacterItemWithParamEvent(this.onWeaponReload);
 
-        if (w.weaponAnim != CharacterItem.WeaponAnim.None)
+        if (w.weaponAnim != CharacterItem.WeaponAnim.Custom)
         {
             animator.SetBool("weapon", true);
             animator.SetBool("pistol", (w.weaponAnim == CharacterItem.WeaponAnim.PistolIK ? true : false));
@@ -1249,7 +1254,7 @@ public class CharacterControl : MonoBehaviour
             {
                 aimTarget = _modeR_target.GetHeadTransform();
                 aimOffset = Vector3.zero;
-                if (_selWeapon.defaultCharacterAim == CharacterItem.CharacterAimPosition.UnderArm)
+                if (_selWeapon.defaultCharacterAim == CharacterItem.WeaponCharacterAim.Head)
                 {
                 }
                 else
@@ -1514,6 +1519,7 @@ public class CharacterControl : MonoBehaviour
         animator.SetBool("aim", true);
 
         yield return new WaitForEndOfFrame();
+        _BeginAimIK();
     }
 
     IEnumerator _AimWeapon_END()
@@ -1549,7 +1555,7 @@ public class CharacterControl : MonoBehaviour
         {
             aimTarget = _aimAtCharacter.GetHeadTransform();
             aimOffset = Vector3.zero;
-            if (_selWeapon.defaultCharacterAim == CharacterItem.CharacterAimPosition.UnderArm)
+            if (_selWeapon.defaultCharacterAim == CharacterItem.WeaponCharacterAim.Head)
             {
             }
             else
@@ -1968,7 +1974,7 @@ public class CharacterControl : MonoBehaviour
         _selWeapon.OnWeaponFire += new CharacterItem.CharacterItemEvent(this.onWeaponFire);
         _selWeapon.OnWeaponReload += new CharacterItem.CharacterItemWithParamEvent(this.onWeaponReload);
 
-        if (w.weaponAnim != CharacterItem.WeaponAnim.None)
+        if (w.weaponAnim != CharacterItem.WeaponAnim.Custom)
         {
             animator.SetBool("weapon", true);
             animator.SetBool("pistol", (w.weaponAnim == CharacterItem.WeaponAnim.PistolIK ? true : false));
@@ -2066,6 +2072,7 @@ public class CharacterControl : MonoBehaviour
         yield return StartCoroutine(_WaitMutex());
 
         _isTD = true;
+        _isTDPending = false;
         StartCoroutine("_TakeDown_EXECUTE");
 
         yield return new WaitForEndOfFrame();
@@ -2334,6 +2341,7 @@ public class CharacterControl : MonoBehaviour
     IEnumerator _Drag_EXECUTE()
     {
         CharacterControl cc = _drag_target;
+        bool wereCollidersEnabled = collidersEnabled;
         if (collidersEnabled)
         {
             setChildColliders(false);
@@ -2406,7 +2414,7 @@ public class CharacterControl : MonoBehaviour
         }
 
         ReleaseDragLimb(limb, connectedBody);
-        if (collidersEnabled)
+        if (wereCollidersEnabled)
         {
             setChildColliders(true);
         }
@@ -2701,9 +2709,53 @@ public class CharacterControl : MonoBehaviour
                 break;
 
             case ikHandle.BodyPart.LeftFoot:
+                if (isSys)
+                {
+                    if (_ikSysLeftFoot)
+                    {
+                        ikh = _ikSysLeftFoot;
+                    }
+                    else
+                    {
+                        _ikSysLeftFoot = _CreateIkHandle(part, isSys);
+                        ikh = _ikSysLeftFoot;
+                    }
+                }
+                else if (_ikLeftFoot)
+                {
+                    ikh = _ikLeftFoot;
+                }
+                else
+                {
+                    _ikLeftFoot = _CreateIkHandle(part, isSys);
+                    ikh = _ikLeftFoot;
+                }
+
                 break;
 
             case ikHandle.BodyPart.RightFoot:
+                if (isSys)
+                {
+                    if (_ikSysRightFoot)
+                    {
+                        ikh = _ikSysRightFoot;
+                    }
+                    else
+                    {
+                        _ikSysRightFoot = _CreateIkHandle(part, isSys);
+                        ikh = _ikSysRightFoot;
+                    }
+                }
+                else if (_ikRightFoot)
+                {
+                    ikh = _ikRightFoot;
+                }
+                else
+                {
+                    _ikRightFoot = _CreateIkHandle(part, isSys);
+                    ikh = _ikRightFoot;
+                }
+
                 break;
         }
 
@@ -2816,6 +2868,7 @@ public class CharacterControl : MonoBehaviour
         if (_selWeapon)
         {
             animator.SetBool("aim", true);
+            StartCoroutine(_RunimIKImpl());
         }
     }
 
@@ -2929,7 +2982,7 @@ public class CharacterControl : MonoBehaviour
 
     public void MoveNoNavigation(Vector3 destination, float duration, bool easeInOut = false)
     {
-        StartCoroutine(_MoveNoNavigation(destination, transform.forward, duration, easeInOut));
+        StartCoroutine(_MoveNoNavigation(destination, transform.eulerAngles, duration, easeInOut));
     }
 
     public void MoveNoNavigation(Vector3 destination, Vector3 rotation, float duration, bool easeInOut=false)
@@ -3278,17 +3331,7 @@ public class CharacterControl : MonoBehaviour
 
     private CharacterControl GetOuterCharacterControl(GameObject go)
     {
-        CharacterControl c = null;
-        for (Transform t = go.transform; t != null; t = t.parent )
-        {
-            c = t.GetComponent<CharacterControl>();
-            if (c != null)
-            {
-                break;
-            }
-        }
-
-        return c;
+        return CharacterUtil.GetCharacterRoot(go);
     }
 
     public bool IsAlive()
@@ -3694,6 +3737,12 @@ public class CharacterControl : MonoBehaviour
             return;
         BTUtil.SetGameObject(bt, "m.character", this.gameObject);
         bt.EnableBehavior();
+    }
+
+    void editorCreateBehavior()
+    {
+        BehaviorDesigner.Runtime.BehaviorTree bt = gameObject.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+        bt.SetVariable("m.character", new BehaviorDesigner.Runtime.SharedGameObject());
     }
 
     #endregion

@@ -573,6 +573,26 @@ public class CharacterItem : MonoBehaviour {
 		
 		bt.EnableBehavior();
 	}
+
+	void editorCreateBehavior() {
+		BehaviorTree bt = gameObject.AddComponent<BehaviorTree>();
+		bt.SetVariable("m.item", new SharedGameObject());
+		bt.SetVariable("m.id", new SharedString());
+		bt.SetVariable("m.group", new SharedString());
+		bt.SetVariable("m.type", new SharedInt());
+		bt.SetVariable("m.owner", new SharedGameObject());
+		bt.SetVariable("m.target", new SharedGameObject());
+		bt.SetVariable("m.uiHitpoint", new SharedVector3());
+		bt.SetVariable("m.duration", new SharedFloat());
+		bt.SetVariable("m.range", new SharedFloat());
+		bt.SetVariable("m.cooldown", new SharedFloat());
+		bt.SetVariable("m.level", new SharedFloat());
+		bt.SetVariable("m.useLimit", new SharedInt());
+		bt.SetVariable("m.useCount", new SharedInt());
+		bt.SetVariable("m.weapon.weaponObject", new SharedGameObject());
+		bt.SetVariable("m.weapon.useDuration", new SharedFloat());
+		bt.SetVariable("m.weapon.ammoType", new SharedString());
+	}
 	
 	
 	public delegate void CharacterItemEvent();

@@ -46,7 +46,7 @@ public class GunWeapon : WeaponBase {
     public int BulletAmmo;
 
     /// <summary>
-    /// damageFar is used only by the Explosive hit path, while the Only and ExplosiveOnlyTarget
+    /// damageFar is used only by the Explosive hit path, while the Normal and ExplosiveOnlyTarget
     /// paths pass damageNear alone.
     /// </summary>
     public int damageFar = 1;
@@ -278,7 +278,7 @@ public class GunWeapon : WeaponBase {
             {
                 // Exactly one damage path runs, chosen by _BulletKind; a kind not listed here does
                 // no damage but still shows the hit effect.
-                if (_BulletKind == BulletKind.Only)
+                if (_BulletKind == BulletKind.Normal)
                 {                    
                     base.HitNoForce(Hit.rigidbody, damageNear, TargetTag);                                        
                 }

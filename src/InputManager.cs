@@ -29,6 +29,7 @@ public class InputManager : MonoBehaviour {
 		_rp = GetComponent<RenderPath>();
 		eventsystem = GameObject.Find("UI/EventSystem").GetComponent<UnityEngine.EventSystems.EventSystem>();
 		iui = GameObject.Find("UI/Canvas/InteractionUI").GetComponent<InteractionsUIHandler>();
+		takeDownSelector = GameObject.Find("takeDownSelector");
 	}
 
 	private GameObject _selected;
@@ -104,6 +105,7 @@ public class InputManager : MonoBehaviour {
 	public bool SelectObject(GameObject objectToSelect){
 		lastTap = null;
 		iui.ClearUI();
+		_ClearSelection();
 		ObjectInteraction[] ois= FindInteractions(objectToSelect.transform);
 
 
@@ -132,6 +134,7 @@ public class InputManager : MonoBehaviour {
 		lastClickTime=0;
 
 		iui.ClearUI();
+		_ClearSelection();
 		if(IsInputOverUI()){
 			return;
 		}
@@ -249,6 +252,10 @@ public class InputManager : MonoBehaviour {
 							gop.y -= 0.1f;
 						}
 					}
+					if(!skipTakedownselect && takeDownSelector != null){
+						takeDownSelector.transform.position = gop;
+						EnableTakeDownSelector(true);
+					}
 				}
 				
 				// add this to the interaction UI
@@ -259,7 +266,7 @@ public class InputManager : MonoBehaviour {
 		}
 		
 		iui.AddCancelUI();
-
+		skipTakedownselect = false;
 	}
 	
 	private void EnableTakeDownSelector(bool enabled){
