@@ -14,11 +14,11 @@ namespace BehaviorDesigner.Runtime
         public List<SharedVariable> variables = new List<SharedVariable>();
         public bool restartWhenComplete;
 
-        private TaskStatus status = TaskStatus.Inactive;
-        private int current;
-        private bool currentStarted;
-        private bool restartPending;
-        private int run; // changes whenever the tree is started or stopped
+        [System.NonSerialized] private TaskStatus status = TaskStatus.Inactive;
+        [System.NonSerialized] private int current;
+        [System.NonSerialized] private bool currentStarted;
+        [System.NonSerialized] private bool restartPending;
+        [System.NonSerialized] private int run; // changes whenever the tree is started or stopped
 
         public TaskStatus ExecutionStatus
         {

@@ -121,6 +121,7 @@ namespace UnityEngine
                 constructing = previous;
             }
             c.owner = this;
+            Cloner.FillSerializedDefaults(c);
             components.Add(c);
             if (c is Transform)
             {
