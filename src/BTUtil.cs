@@ -8,10 +8,6 @@ public static class BTUtil
 {
     public static void SetGameObject(BehaviorTree bt, string name, GameObject value)
     {
-        if (bt == null)
-        {
-            return;
-        }
         SharedGameObject v = (SharedGameObject)bt.GetVariable(name);
         if (v != null)
         {
@@ -21,10 +17,6 @@ public static class BTUtil
 
     public static void SetString(BehaviorTree bt, string name, string value)
     {
-        if (bt == null)
-        {
-            return;
-        }
         SharedString v = (SharedString)bt.GetVariable(name);
         if (v != null)
         {
@@ -34,10 +26,6 @@ public static class BTUtil
 
     public static void SetInt(BehaviorTree bt, string name, int value)
     {
-        if (bt == null)
-        {
-            return;
-        }
         SharedInt v = (SharedInt)bt.GetVariable(name);
         if (v != null)
         {
@@ -47,10 +35,6 @@ public static class BTUtil
 
     public static void SetFloat(BehaviorTree bt, string name, float value)
     {
-        if (bt == null)
-        {
-            return;
-        }
         SharedFloat v = (SharedFloat)bt.GetVariable(name);
         if (v != null)
         {
@@ -60,10 +44,6 @@ public static class BTUtil
 
     public static void SetVector3(BehaviorTree bt, string name, Vector3 value)
     {
-        if (bt == null)
-        {
-            return;
-        }
         SharedVector3 v = (SharedVector3)bt.GetVariable(name);
         if (v != null)
         {
