@@ -12,155 +12,64 @@ namespace BehaviorDesigner.Runtime
         {
             get { return !string.IsNullOrEmpty(Name); }
         }
-
-        internal abstract object GetValue();
-        internal abstract void SetValue(object value);
     }
 
-    public class SharedBool : SharedVariable
+    // The typed value; each Shared* below fixes its type.
+    public abstract class SharedVariable<T> : SharedVariable
     {
-        public bool Value { get; set; }
+        public T Value { get; set; }
+    }
 
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(bool) : (bool)value;
-        }
-
+    public class SharedBool : SharedVariable<bool>
+    {
         public static implicit operator SharedBool(bool value)
         {
             return new SharedBool { Value = value };
         }
     }
 
-    public class SharedInt : SharedVariable
+    public class SharedInt : SharedVariable<int>
     {
-        public int Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(int) : (int)value;
-        }
     }
 
-    public class SharedFloat : SharedVariable
+    public class SharedFloat : SharedVariable<float>
     {
-        public float Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(float) : (float)value;
-        }
-
         public static implicit operator SharedFloat(float value)
         {
             return new SharedFloat { Value = value };
         }
     }
 
-    public class SharedString : SharedVariable
+    public class SharedString : SharedVariable<string>
     {
-        public string Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(string) : (string)value;
-        }
-
         public static implicit operator SharedString(string value)
         {
             return new SharedString { Value = value };
         }
     }
 
-    public class SharedGameObject : SharedVariable
+    public class SharedGameObject : SharedVariable<GameObject>
     {
-        public GameObject Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(GameObject) : (GameObject)value;
-        }
-
         public static implicit operator SharedGameObject(GameObject value)
         {
             return new SharedGameObject { Value = value };
         }
     }
 
-    public class SharedObject : SharedVariable
+    public class SharedObject : SharedVariable<Object>
     {
-        public UnityEngine.Object Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(UnityEngine.Object) : (UnityEngine.Object)value;
-        }
     }
 
-    public class SharedVector3 : SharedVariable
+    public class SharedVector3 : SharedVariable<Vector3>
     {
-        public Vector3 Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(Vector3) : (Vector3)value;
-        }
-
         public static implicit operator SharedVector3(Vector3 value)
         {
             return new SharedVector3 { Value = value };
         }
     }
 
-    public class SharedColor : SharedVariable
+    public class SharedColor : SharedVariable<Color>
     {
-        public Color Value { get; set; }
-
-        internal override object GetValue()
-        {
-            return Value;
-        }
-
-        internal override void SetValue(object value)
-        {
-            Value = value == null ? default(Color) : (Color)value;
-        }
-
         public static implicit operator SharedColor(Color value)
         {
             return new SharedColor { Value = value };
