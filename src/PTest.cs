@@ -23,9 +23,9 @@ public class PTest : MonoBehaviour {
     }
     void Update() {
         if (Input.GetMouseButtonDown(1)) {
+            toggle = !toggle;
             TurnOn(groupA, !toggle);
             TurnOn(groupB, toggle);
-            toggle = !toggle;
         }
         if (Input.GetMouseButtonDown(0))
             if (Input.mousePosition.x < 120)

@@ -10,7 +10,7 @@ public class TakeDownInteraction : ObjectInteraction {
 		CharacterControl cc = source.GetComponent<CharacterControl>();
 		if( cc != null ){
 			cc.TakeDown( GetTarget().GetComponent<CharacterControl>() );
-			while(cc.IsTakingDown(false)){
+			while(cc.IsTakingDown(true)){
 				yield return new WaitForEndOfFrame();
 			}
 		}		
