@@ -243,7 +243,9 @@ public class MenuAndLevelTests : TestBase
     [InlineData(typeof(SetGameOver))]
     [InlineData(typeof(BlockAllGameInput))]
     [InlineData(typeof(ShowGameOverUI))]
-    public void LevelFlowTasksFailWithoutTheirManager(System.Type task)
+    [InlineData(typeof(SelectObjectUI))]
+    [InlineData(typeof(ShowSkipUI))]
+    public void GameTasksFailWithoutTheirManager(System.Type task)
     {
         BehaviorTree bt = Scenes.Run((Task)System.Activator.CreateInstance(task));
 

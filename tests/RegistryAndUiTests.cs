@@ -312,16 +312,6 @@ public class RegistryAndUiTests : TestBase
         Assert.Empty(Labels());
     }
 
-    [Theory]
-    [InlineData(typeof(SelectObjectUI))]
-    [InlineData(typeof(ShowSkipUI))]
-    public void UiTasksFailWithoutUiManager(System.Type task)
-    {
-        BehaviorTree bt = Scenes.Run((Task)System.Activator.CreateInstance(task));
-
-        Assert.Equal(TaskStatus.Failure, bt.ExecutionStatus);
-    }
-
     [Fact]
     public void MessageTaskShowsItsTextAndWaitsUntilItsTimeRunsOut()
     {
