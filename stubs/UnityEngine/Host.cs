@@ -180,13 +180,11 @@ namespace UnityEngine
         public static void MouseDown(int button = 0)
         {
             Input.down[button] = true;
-            Input.held[button] = true;
         }
 
         public static void MouseUp(int button = 0)
         {
             Input.up[button] = true;
-            Input.held[button] = false;
         }
 
         public static void SetKey(KeyCode key, bool held)

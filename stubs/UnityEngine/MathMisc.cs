@@ -108,11 +108,6 @@ namespace UnityEngine
         public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
         public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
 
-        public Vector3 GetPoint(float distance)
-        {
-            return m_origin + m_direction * distance;
-        }
-
         public override string ToString()
         {
             return "Origin: " + m_origin + ", Dir: " + m_direction;
@@ -231,12 +226,6 @@ namespace UnityEngine
                 return target;
             }
             return current + (target >= current ? maxDelta : -maxDelta);
-        }
-
-        public static bool Approximately(float a, float b)
-        {
-            float scale = System.Math.Max(System.Math.Abs(a), System.Math.Abs(b));
-            return System.Math.Abs(b - a) < System.Math.Max(1e-6f * scale, float.Epsilon * 8f);
         }
 
         public static float Sqrt(float f)

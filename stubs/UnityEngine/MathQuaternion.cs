@@ -277,18 +277,6 @@ namespace UnityEngine
                 (float)(wa * a.w + wb * b.w)));
         }
 
-        // Turns `from` toward `to` by at most maxDegreesDelta degrees.
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            float t = System.Math.Min(1f, maxDegreesDelta / angle);
-            return SlerpUnclamped(from, to, t);
-        }
-
         // Angle in degrees between two rotations (0..180).
         public static float Angle(Quaternion a, Quaternion b)
         {

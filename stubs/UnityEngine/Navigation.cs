@@ -25,18 +25,9 @@ namespace UnityEngine
         bool walking;
         [System.NonSerialized]
         Vector3 target;
-        [System.NonSerialized]
-        Vector3 lastVelocity;
 
         public bool hasPath { get { return walking; } }
         public bool pathPending { get { return false; } }
-        public Vector3 destination
-        {
-            get { return walking ? target : transform.position; }
-            set { SetDestination(value); }
-        }
-        public float remainingDistance { get { return walking ? Flat(target - transform.position).magnitude : 0f; } }
-        public Vector3 velocity { get { return walking ? lastVelocity : Vector3.zero; } }
 
         public bool SetDestination(Vector3 target)
         {
@@ -91,7 +82,6 @@ namespace UnityEngine
                 Vector3 way = to / distance;
                 float step = Mathf.Min(speed * dt, distance - stoppingDistance);
                 transform.position += way * step;
-                lastVelocity = dt > 0f ? way * (step / dt) : Vector3.zero;
 
                 float yaw = transform.rotation.eulerAngles.y;
                 float wanted = Mathf.Atan2(way.x, way.z) * Mathf.Rad2Deg;
@@ -103,7 +93,6 @@ namespace UnityEngine
             if (distance <= arrive)
             {
                 walking = false;
-                lastVelocity = Vector3.zero;
             }
         }
     }

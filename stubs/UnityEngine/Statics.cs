@@ -41,7 +41,6 @@ namespace UnityEngine
     {
         internal static readonly bool[] down = new bool[3];
         internal static readonly bool[] up = new bool[3];
-        internal static readonly bool[] held = new bool[3];
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition
@@ -64,11 +63,6 @@ namespace UnityEngine
             return button >= 0 && button < up.Length && up[button];
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return button >= 0 && button < held.Length && held[button];
-        }
-
         public static bool GetKey(KeyCode key)
         {
             return keys.Contains(key);
@@ -84,7 +78,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             EndFrame();
-            System.Array.Clear(held, 0, held.Length);
             keys.Clear();
         }
     }
