@@ -68,15 +68,11 @@ public class ObjectShaderFX : MonoBehaviour
 
 		for (int i = 0; i < _renderers.Length; i++)
 		{
-			// A renderer destroyed meanwhile is passed over
-			if (_renderers[i])
+			foreach (Material fx in _renderers[i].sharedMaterials)
 			{
-				foreach (Material fx in _renderers[i].sharedMaterials)
-				{
-					Destroy(fx);
-				}
-				_renderers[i].sharedMaterials = _originalMaterials[i];
+				Destroy(fx);
 			}
+			_renderers[i].sharedMaterials = _originalMaterials[i];
 		}
 
 		_renderers = null;
