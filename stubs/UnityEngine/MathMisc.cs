@@ -149,17 +149,7 @@ namespace UnityEngine
             return System.Math.Abs(f);
         }
 
-        public static int Abs(int value)
-        {
-            return System.Math.Abs(value);
-        }
-
         public static float Min(float a, float b)
-        {
-            return a < b ? a : b;
-        }
-
-        public static int Min(int a, int b)
         {
             return a < b ? a : b;
         }
@@ -169,25 +159,7 @@ namespace UnityEngine
             return a > b ? a : b;
         }
 
-        public static int Max(int a, int b)
-        {
-            return a > b ? a : b;
-        }
-
         public static float Clamp(float value, float min, float max)
-        {
-            if (value < min)
-            {
-                return min;
-            }
-            if (value > max)
-            {
-                return max;
-            }
-            return value;
-        }
-
-        public static int Clamp(int value, int min, int max)
         {
             if (value < min)
             {
