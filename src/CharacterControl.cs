@@ -3114,6 +3114,10 @@ public class CharacterControl : MonoBehaviour
 
     public void Die()
     {
+        if (!IsAlive())
+        {
+            return;
+        }
         this.alive = false;
         this.ragdolled = true;
 
@@ -3550,6 +3554,7 @@ public class CharacterControl : MonoBehaviour
     private float mecanimToGetUpTransitionTime = 0.05f;
 
     private float ragdollingEndTime = -100f;  // 래그돌이 끝난 시간 (초기값은 충분히 과거의 시간)
+    private bool collidersEnabledBeforeRagdoll;
 
     public bool ragdolled
     {
@@ -3569,6 +3574,7 @@ public class CharacterControl : MonoBehaviour
 
                     setKinematic(false);
                     anim.enabled = false;
+                    collidersEnabledBeforeRagdoll = collidersEnabled;
                     setChildColliders(true);
                     this.GetComponent<Collider>().enabled = false;
                     state = RagdollState.ragdolled;
@@ -3584,7 +3590,7 @@ public class CharacterControl : MonoBehaviour
                 if (state == RagdollState.ragdolled)
                 {
                     setKinematic(true);
-                    setChildColliders(collidersEnabled);
+                    setChildColliders(collidersEnabledBeforeRagdoll);
                     ragdollingEndTime = Time.time;
                     anim.enabled = true;
                     state = RagdollState.blendToAnim;

@@ -330,6 +330,7 @@ public class ikHandle : MonoBehaviour
                 }
             }
             SetWeights(pw,rw);
+            transition = pw < posWeight || rw < rotWeight;
 
             yield return new WaitForEndOfFrame();
         }
@@ -396,6 +397,7 @@ public class ikHandle : MonoBehaviour
                 }
             }
             SetWeights(pw, rw);
+            transition = pw > posWeight || rw > rotWeight;
             if (!transition && release)
             {
                 ReleaseFinal();

@@ -247,6 +247,20 @@ public class CameraAndSceneTests : TestBase
         Assert.Equal(0f, hand.GetPositionWeight());
     }
 
+    [Fact]
+    public void IkHandleEasingEndsWhenPositionAndRotationArriveOnDifferentFrames()
+    {
+        CharacterControl guard = Guard();
+        ikHandle foot = guard.GetIkHandle(ikHandle.BodyPart.LeftFoot);
+        Assert.True(foot.TakeControl(0.5f, 0.2f, null, 0.5f));
+        Host.RunFor(1f);
+        foot.Release(0.25f);
+        Host.RunFor(0.5f);
+        Assert.False(foot.HasControl());
+        Assert.Equal(0f, foot.GetPositionWeight());
+        Assert.Equal(0f, foot.GetRotationWeight());
+    }
+
     [Theory]
     [InlineData(ikHandle.BodyPart.HeadLookAt, "Head")]
     [InlineData(ikHandle.BodyPart.LeftHand, "LeftHand")]

@@ -213,7 +213,10 @@ public class MenuAndLevelTests : TestBase
         Host.LoadScene("level");
         Host.Frame();
 
-        GameManager.instance.currentPlayer.Die();
+        CharacterControl player = GameManager.instance.currentPlayer;
+        player.Die();
+        Host.RunFor(0.1f);
+        player.SendMessage("OnWeaponHit", 10);
         Host.RunFor(0.1f);
 
         Assert.Equal(1, PlayerPrefs.GetInt("level.failed", 0));

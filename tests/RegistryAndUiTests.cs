@@ -75,7 +75,7 @@ public class RegistryAndUiTests : TestBase
     }
 
     [Fact]
-    public void CharactersRegisterAtAwakeMoveToDeadListsAndLeaveWhenDestroyed()
+    public void CharactersRegisterAtAwakeMoveToDeadListsOnceAndLeaveWhenDestroyed()
     {
         CharacterControl[] c = Characters(true, true, false);
         GameManager gm = GameManager.instance;
@@ -84,6 +84,7 @@ public class RegistryAndUiTests : TestBase
 
         BehaviorTree bt = Scenes.Run(new GetCharacterCount { storeCount = count }, new GetCurrentPlayers { storeValue = player });
         c[2].Die();
+        c[2].SendMessage("OnWeaponHit", 10);
         Host.Frame();
         int deadNpcs = gm.GetDeadNPCsCount();
         Object.Destroy(c[2].gameObject);

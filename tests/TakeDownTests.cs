@@ -119,11 +119,15 @@ public class TakeDownTests : TestBase
     [Fact]
     public void DragSetsTheDraggersComplexCollidersAsideAndRestoresThem()
     {
-        CharacterControl[] cc = Characters(Vector3.zero, new Vector3(0, 0, 2));
-        cc[0].StartRagdoll();
-        cc[0].ragdolled = false;
-        Host.RunFor(1f);
-        Assert.True(cc[0].complexCollidersEnabled);
+        CharacterControl[] cc = new CharacterControl[2];
+        Host.Build(() =>
+        {
+            new GameObject("GameManager").AddComponent<GameManager>();
+            cc[0] = GameBuilder.Character("C0", Vector3.zero, true);
+            cc[1] = GameBuilder.Character("C1", new Vector3(0, 0, 2), false);
+            ComplexColliders(cc[0]);
+        });
+        Host.RunFor(0.1f);
         cc[1].Die();
         Collider hips = cc[0].transform.Find("Hips").GetComponent<Collider>();
 

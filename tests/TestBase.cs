@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,12 @@ public abstract class TestBase : IDisposable
     {
         Host.Reset();
         File.Delete(prefs);
+    }
+
+    // The character's "Optimization" setting of complex colliders, as a scene sets it before Awake.
+    protected static void ComplexColliders(CharacterControl cc)
+    {
+        typeof(CharacterControl).GetField("collidersEnabled", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cc, true);
     }
 
     // A tap at a world point, as the player's finger would make it on the main camera.

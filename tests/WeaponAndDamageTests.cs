@@ -281,7 +281,7 @@ public class WeaponAndDamageTests : TestBase
     }
 
     [Fact]
-    public void CharacterGetsUpFromTheRagdollBlendingBackToItsAnimation()
+    public void CharacterGetsUpFromTheRagdollBlendingBackToItsAnimationAndColliderSetting()
     {
         Scene();
         npc.StartRagdoll();
@@ -294,6 +294,7 @@ public class WeaponAndDamageTests : TestBase
         Host.RunFor(0.7f);
         Assert.False(npc.ragdolled);
         Assert.True(npc.GetComponent<Collider>().enabled);
+        Assert.False(npc.complexCollidersEnabled || npc.transform.Find("Hips").GetComponent<Collider>().enabled);
     }
 
     [Fact]

@@ -290,12 +290,11 @@ public class WeaponKitTests : TestBase
         {
             guard = GameBuilder.Character("Guard", new Vector3(0, 0, 6), false);
             gun = Gun(new Vector3(0, height, 0), GunWeapon.GunType.Raycast);
+            if (complex)
+            {
+                ComplexColliders(guard);
+            }
         });
-        if (complex)
-        {
-            guard.ragdolled = true;
-            guard.ragdolled = false;
-        }
         Assert.Equal(complex, guard.complexCollidersEnabled);
         FireOnce(gun);
         Host.RunFor(0.2f);
