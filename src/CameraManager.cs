@@ -96,6 +96,7 @@ public class CameraManager : MonoBehaviour {
             _twMove = null;
             _twFov = null;
             _twRotate = null;
+            _EnableCam(currentCamera, true);
         }
 
         transisionCamera.gameObject.SetActive(false);
@@ -117,8 +118,8 @@ public class CameraManager : MonoBehaviour {
     }
 
     private void _InstantSwitch(Camera cam) {
-        _EnableCam(cam, true);
         _EnableCam(currentCamera, false);
+        _EnableCam(cam, true);
 
         prevCamera = currentCamera;
         currentCamera = cam;
@@ -261,11 +262,10 @@ public class CameraManager : MonoBehaviour {
             else if (guiTexture.enabled) {
                 if (To == Color.clear) {
                     guiTexture.enabled = false;
-                    isFaded = false;
                 }
 
                 isFading = false;
-                isFaded = true;
+                isFaded = To != Color.clear;
             }
         }
     }

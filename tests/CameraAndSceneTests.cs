@@ -99,7 +99,7 @@ public class CameraAndSceneTests : TestBase
     }
 
     [Fact]
-    public void InstantSwitchesGoBackToThePreviousAndMainCamera()
+    public void InstantSwitchesGoBackToThePreviousAndMainCameraAndKeepTheCurrentOneOn()
     {
         Cameras();
         Run(new SwitchCamera { cameraTarget = close.gameObject });
@@ -110,10 +110,12 @@ public class CameraAndSceneTests : TestBase
         int before = completed;
         Run(new SwitchCamera { mainCamera = true });
         Assert.Equal(before + 1, completed);
+        Assert.True(main.enabled);
+        Assert.Same(main, Camera.main);
     }
 
     [Fact]
-    public void CancelSwitchCameraStopsTheTweenOnTheOldCamera()
+    public void CancelSwitchCameraStopsTheTweenAndTurnsTheOldCameraBackOn()
     {
         Cameras();
         Start(new SwitchCamera { cameraTarget = close.gameObject, transitionTime = 1f, waitForCompletion = false });
@@ -122,7 +124,7 @@ public class CameraAndSceneTests : TestBase
         Assert.False(manager.IsSwitching());
         Host.RunFor(1f);
         Assert.Same(main, manager.currentCamera);
-        Assert.False(close.enabled);
+        Assert.True(main.enabled && !close.enabled);
         Assert.False(manager.transform.GetChild(0).gameObject.activeSelf);
         Assert.Equal(0, completed);
     }
@@ -142,8 +144,7 @@ public class CameraAndSceneTests : TestBase
         Assert.InRange(screen.color.r, 0.95f, 1f);
         BehaviorTree fadeIn = Start(new FadeFromColor { color = Color.black, transitionTime = 0.5f });
         Assert.True(Host.RunUntil(() => fadeIn.ExecutionStatus == TaskStatus.Success, 0.6f));
-        Assert.False(screen.enabled);
-        Assert.False(manager.IsFading());
+        Assert.False(screen.enabled || manager.IsFading() || manager.IsFaded());
     }
 
     [Fact]
