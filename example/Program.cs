@@ -20,5 +20,6 @@ public static class Program
             + ", " + level + ".completed " + PlayerPrefs.GetInt(level + ".completed", 0)
             + ", quick_game.completed " + PlayerPrefs.GetInt("quick_game.completed", 0)
             + ", quick_game.failed " + PlayerPrefs.GetInt("quick_game.failed", 0));
+        PlayerPrefs.Save();
     }
 }
