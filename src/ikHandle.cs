@@ -313,7 +313,6 @@ public class ikHandle : MonoBehaviour
                 if (pw >= posWeight)
                 {
                     pw = posWeight;
-                    transition = false;
                 }
             }
 
@@ -323,10 +322,6 @@ public class ikHandle : MonoBehaviour
                 if (rw >= rotWeight)
                 {
                     rw = rotWeight;                    
-                }
-                else
-                {
-                    transition = true;
                 }
             }
             SetWeights(pw,rw);
@@ -380,7 +375,6 @@ public class ikHandle : MonoBehaviour
                 if (pw <= posWeight)
                 {
                     pw = posWeight;
-                    transition = false;
                 }
             }
 
@@ -390,10 +384,6 @@ public class ikHandle : MonoBehaviour
                 if (rw <= rotWeight)
                 {
                     rw = rotWeight;
-                }
-                else
-                {
-                    transition = true;
                 }
             }
             SetWeights(pw, rw);
