@@ -427,7 +427,6 @@ public class CharacterControl : MonoBehaviour
             r.leftThigh = anim.GetBoneTransform(HumanBodyBones.LeftUpperLeg);
             r.leftUpperArm = anim.GetBoneTransform(HumanBodyBones.LeftUpperArm);
             r.pelvis = anim.GetBoneTransform(HumanBodyBones.Hips);
-            posWhenDead = r.pelvis;
 
             r.rightCalf = anim.GetBoneTransform(HumanBodyBones.RightLowerLeg);
             r.rightFoot = anim.GetBoneTransform(HumanBodyBones.RightFoot);
@@ -440,6 +439,7 @@ public class CharacterControl : MonoBehaviour
 
             _ik.SetReferences(r, null);
         }
+        posWhenDead = anim.GetBoneTransform(HumanBodyBones.Hips);
 
         if (_ikLook == null)
         {
@@ -1038,6 +1038,10 @@ public class CharacterControl : MonoBehaviour
 
                 yield return new WaitForSeconds(timeSlice);
             }
+            else
+            {
+                sHandL.Release();
+            }
         }
         _isCompletingAnimation = false;
     }
@@ -1411,6 +1415,7 @@ public class CharacterControl : MonoBehaviour
     IEnumerator _UseWeapon_END()
     {
         _isUsingWeaponPending = false;
+        _isUsingWeapon = false;
         yield return new WaitForEndOfFrame();
     }
 
@@ -2225,12 +2230,13 @@ public class CharacterControl : MonoBehaviour
     {
         if (_isMovingPending)
         {
+            _n.Resume();
             _n.SetDestination(currentDestination);
             isMovingAssumption = true;
             _isMovingPending = false;
 
             float tm=0.5f;  // timer after which the above assumption prob was not resolved..
-            while (tm>0 && (!_n.hasPath || !_n.pathPending) )
+            while (tm>0 && !_n.hasPath && !_n.pathPending)
             {
                 yield return new WaitForEndOfFrame();
                 tm-=Time.deltaTime;

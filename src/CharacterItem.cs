@@ -236,7 +236,7 @@ public class CharacterItem : MonoBehaviour {
 		_target = target;
 		_uiHitpoint = uiHitpoint;
 		if(type == CharacterItemType.Weapon && weaponObject && !weaponObject.IsWeaponInUse()) {
-			StartCoroutine(UseWeapon());
+			StartCoroutine("UseWeapon");
 		} else if(type == CharacterItemType.Generic) {
 			StartCoroutine(UseAbility());
 		}
@@ -351,7 +351,11 @@ public class CharacterItem : MonoBehaviour {
 	}
 	
 	public void StopUse() {
-		
+		if(_inUse && IsWeapon()) {
+			StopCoroutine("UseWeapon");
+			_inUse = false;
+			weaponObject.UseWeapon(false);
+		}
 	}
 	
 	private IEnumerator UseAbility() {

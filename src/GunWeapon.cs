@@ -376,22 +376,22 @@ public class GunWeapon : WeaponBase {
             if (ReloadDelay < 0 && FireDelay > MaxFireDelayTime)
             {
                 FireDelay = 0;
-                NotifyWeaponFireEvent();
+                if (BulletAmmo < MaxBulletAmmo) NotifyWeaponFireEvent();
 
                 for (int x = 0; x < FirePoint.Length; x++)
                 {
                     // Rebuilds AttackPos with new random spread for each fire point, so each shell
                     // aims at a new point.
                     AttackPosSet();
-                    // Skips fire points only when the magazine is already empty; BulletAmmo goes
-                    // up only after each coroutine's delay.
+                    // Skips fire points once the magazine is empty; each shell counts as it is
+                    // fired.
                     if (BulletAmmo >= MaxBulletAmmo)
                     {
                         continue;
                     }                                        
-                    // The blast delay grows with distance: a hit 40 units away gives 40 / 20 = 2
-                    // seconds before the explosion.
-                    StartCoroutine(Fire(x, RaycastHitLength / 20));
+                    // The blast delay grows with the distance to this shell's aim point: 40 units
+                    // away gives 40 / 20 = 2 seconds before the explosion.
+                    StartCoroutine(Fire(x, Vector3.Distance(RaycastPoint[x].position, AttackPos[x]) / 20));
                 }
             }
         }
@@ -400,7 +400,7 @@ public class GunWeapon : WeaponBase {
 
     void AttackPosSet()
     {
-        // A ray that hits nothing leaves its slot at Vector3.zero.
+        // A ray that hits nothing aims at the point RaycastMaxLength along it.
         AttackPos = new Vector3[RaycastPoint.Length];
 
         for (int x = 0; x < RaycastPoint.Length; x++)
@@ -414,6 +414,10 @@ public class GunWeapon : WeaponBase {
             if (Physics.Raycast(RaycastPoint[x].position, RaycastPoint[x].forward+randomizeLine, out Hit, RaycastMaxLength))
             {
                 AttackPos[x] = Hit.point;
+            }
+            else
+            {
+                AttackPos[x] = RaycastPoint[x].position + (RaycastPoint[x].forward + randomizeLine).normalized * RaycastMaxLength;
             }
         }
     }
@@ -444,23 +448,27 @@ public class GunWeapon : WeaponBase {
 
         base.BarrelRecoil(FirePointOrder);
 
-        // AttackPos may be rebuilt by a later volley during this wait, and the blast uses whatever
-        // value is stored after the wait.
-        yield return new WaitForSeconds(_Time);
-
-        if (_BulletKind == BulletKind.Explosive)
-        {            
-            base.HitExplosion(TargetTag, RigidBodyHitForce, RigidBodyHitRadious, AttackPos[FirePointOrder], damageFar, damageNear);
-        }
-        // The hit effect spawns even when _BulletKind is not Explosive.
-        GameObject Exp = Instantiate(HitEffect, AttackPos[FirePointOrder], Quaternion.identity) as GameObject;
-        Destroy(Exp, 2f);
-
-        // Ammo is counted after the delay, when the shell lands.
+        // Ammo is counted as the shell is fired, so a later volley sees it.
         BulletAmmo++;
         if (BulletAmmo >= MaxBulletAmmo)
         {
             NotifyWeaponOutOfAmmoEvent();
+        }
+
+        // AttackPos may be rebuilt by a later volley during this wait, so the shell keeps its own
+        // aim point.
+        Vector3 attackPos = AttackPos[FirePointOrder];
+        yield return new WaitForSeconds(_Time);
+
+        if (_BulletKind == BulletKind.Explosive)
+        {            
+            base.HitExplosion(TargetTag, RigidBodyHitForce, RigidBodyHitRadious, attackPos, damageFar, damageNear);
+        }
+        // The hit effect spawns even when _BulletKind is not Explosive.
+        if (HitEffect)
+        {
+            GameObject Exp = Instantiate(HitEffect, attackPos, Quaternion.identity) as GameObject;
+            Destroy(Exp, 2f);
         }
     }
 

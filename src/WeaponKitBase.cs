@@ -135,10 +135,11 @@ public class WeaponKitBase : MonoBehaviour
         RaycastHit[] hitArray = Physics.RaycastAll(startPos, direction, length);
         if (hitArray != null)
         {
+            System.Array.Sort(hitArray, (a, b) => a.distance.CompareTo(b.distance));
             foreach (RaycastHit aHit in hitArray)
             {
                 // Colliders that carry CharacterControl, which are the roots, are skipped. The
-                // first remaining entry that resolves to any character is returned, and that need
+                // nearest remaining entry that resolves to any character is returned, and that need
                 // not be the character the caller found.
                 if (aHit.collider.gameObject.GetComponent<CharacterControl>() == null)
                 {

@@ -193,6 +193,9 @@ public class InteractionAndMoveTests : TestBase
         Assert.False(walker.HasActiveOrders(true));
         Assert.Equal(stopped, walker.transform.position);
         Assert.True(stopped.z < 3f);
+        walker.MoveTo(new Vector3(0, 0, 8));
+        Host.RunFor(0.5f);
+        Assert.True(walker.transform.position.z > stopped.z);
     }
 
     [Fact]

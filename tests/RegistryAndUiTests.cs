@@ -135,7 +135,14 @@ public class RegistryAndUiTests : TestBase
     [Fact]
     public void CharacterPositionIsTheHipsOnceDeadAndFailsOnAnythingElse()
     {
-        CharacterControl[] c = Characters(false, false);
+        CharacterControl[] c = { Characters(false)[0], null };
+        // A prefab that brings its own IK components.
+        Host.Build(() =>
+        {
+            c[1] = GameBuilder.Character("C1", new Vector3(2, 0, 0), false);
+            c[1].gameObject.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+            c[1].gameObject.AddComponent<RootMotion.FinalIK.LookAtIK>();
+        });
         c[1].Die();
         Host.Frame();
         SharedVector3 alive = Shared<SharedVector3>("alive");

@@ -106,11 +106,30 @@ public class WeaponAndDamageTests : TestBase
 
         player.WeaponDraw("pistol");
         Host.RunFor(1f);
+        item.ammoLocation = null;
+        pistol.Reload();
+        Host.Frame();
+        Assert.Null(player.GetComponent<RootMotion.FinalIK.FullBodyBipedIK>().solver.leftHandEffector.target);
         player.DeleteItem("pistol");
         Host.Frame();
         Assert.Null(player.GetCurrentWeaponItem());
         Assert.False(player.GetComponent<Animator>().GetBool("weapon"));
         Assert.Empty(player.GetWeaponItems());
+    }
+
+    [Fact]
+    public void StopUsingWeaponStopsTheGunBeforeItsUseTimeEnds()
+    {
+        Scene();
+        player.GetItem("pistol").useDuration = 3f;
+        Run(new SelectWeapon { weaponID = "pistol" }, new AimWeapon { target = npc.gameObject });
+        player.UseWeapon();
+        Host.RunFor(0.2f);
+        Assert.True(pistol.IsWeaponInUse());
+        player.StopUsingWeapon();
+        Host.RunFor(0.2f);
+        Assert.False(pistol.IsWeaponInUse());
+        Assert.False(player.IsUsingWeapon(true));
     }
 
     [Fact]

@@ -302,6 +302,52 @@ public class WeaponKitTests : TestBase
     }
 
     [Fact]
+    public void ComplexCollidersGiveTheShotToTheNearestPartAlongTheRay()
+    {
+        GunWeapon gun = null;
+        CharacterControl behind = null, ahead = null;
+        Scene(() =>
+        {
+            behind = GameBuilder.Character("Behind", new Vector3(0, 0, 9), false);
+            ahead = GameBuilder.Character("Ahead", new Vector3(0, 0, 6), false);
+            gun = Gun(new Vector3(0, 1.2f, 0), GunWeapon.GunType.Raycast);
+            ComplexColliders(behind);
+            ComplexColliders(ahead);
+        });
+        FireOnce(gun);
+        Host.RunFor(0.2f);
+        Assert.False(ahead.IsAlive());
+        Assert.True(behind.IsAlive());
+    }
+
+    [Fact]
+    public void CannonCountsEachShellAsFiredAndBlastsAtItsOwnAimPoint()
+    {
+        GunWeapon gun = null;
+        HitProbe front = null, back = null;
+        Scene(() =>
+        {
+            gun = Gun(new Vector3(0, 1, 0), GunWeapon.GunType.Cannon, -0.5f, 0f, 0.5f);
+            gun.RaycastPoint = gun.FirePoint;
+            gun.PointEffect = Host.Prefab(() => new GameObject("Marker")).transform;
+            gun.MaxFireDelayTime = 0.3f;
+            gun.MaxBulletAmmo = 4;
+            gun.RaycastMaxLength = 20;
+            gun.RigidBodyHitRadious = 3;
+            front = Probe(new Vector3(0, 1, 22), "NPC");
+            back = Probe(new Vector3(0, 1, -22), "NPC");
+        });
+        gun.WeaponOn();
+        Host.RunFor(0.2f);
+        gun.transform.rotation = Quaternion.Euler(0, 180, 0);
+        Host.RunFor(2f);
+
+        Assert.Equal(0, gun.GetCurrentAmmo());
+        Assert.Equal(3, front.hits.Count);
+        Assert.Single(back.hits);
+    }
+
+    [Fact]
     public void HoldingTheAttackKeyFiresBothLasersAndAddsRecoil()
     {
         csLaserFireController rig = null;

@@ -25,6 +25,9 @@ namespace UnityEngine
         bool walking;
         [System.NonSerialized]
         Vector3 target;
+        // Stop holds the agent until Resume, as Unity's does; a new destination does not release it.
+        [System.NonSerialized]
+        bool stopped;
 
         public bool hasPath { get { return walking; } }
         public bool pathPending { get { return false; } }
@@ -49,6 +52,12 @@ namespace UnityEngine
         public void Stop()
         {
             walking = false;
+            stopped = true;
+        }
+
+        public void Resume()
+        {
+            stopped = false;
         }
 
         public void ResetPath()
@@ -69,7 +78,7 @@ namespace UnityEngine
         // Called by the frame loop: walk toward the destination at speed, turning (about Y) at angularSpeed.
         void Update()
         {
-            if (!walking)
+            if (!walking || stopped)
             {
                 return;
             }

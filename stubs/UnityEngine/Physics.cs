@@ -67,12 +67,12 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance)
         {
-            return Cast(origin, direction, maxDistance, DefaultRaycastLayers).ToArray();
+            return Cast(origin, direction, maxDistance, DefaultRaycastLayers, false).ToArray();
         }
 
         public static RaycastHit[] RaycastAll(Ray ray)
         {
-            return Cast(ray.origin, ray.direction, float.PositiveInfinity, DefaultRaycastLayers).ToArray();
+            return Cast(ray.origin, ray.direction, float.PositiveInfinity, DefaultRaycastLayers, false).ToArray();
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius)
@@ -103,8 +103,9 @@ namespace UnityEngine
             return list;
         }
 
-        // Every hit along the ray, nearest first; shapes the ray starts inside are never hit.
-        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        // Every hit along the ray, nearest first (RaycastAll, as in Unity, keeps no order: here the scene's);
+        // shapes the ray starts inside are never hit.
+        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool nearestFirst = true)
         {
             var hits = new List<RaycastHit>();
             float length = direction.magnitude;
@@ -127,7 +128,10 @@ namespace UnityEngine
                     hits.Add(new RaycastHit { hitCollider = c, hitPoint = origin + dir * t, hitNormal = n, hitDistance = t });
                 }
             }
-            hits.Sort((x, y) => x.hitDistance.CompareTo(y.hitDistance));
+            if (nearestFirst)
+            {
+                hits.Sort((x, y) => x.hitDistance.CompareTo(y.hitDistance));
+            }
             return hits;
         }
 
