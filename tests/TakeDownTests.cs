@@ -47,7 +47,16 @@ public class TakeDownTests : TestBase
             cc[1].Die();
         }
 
-        Assert.Equal(TaskStatus.Failure, RunTree(cc[0].gameObject, new TakeDown { target = rule == "no target" ? null : cc[1].gameObject }));
+        TakeDown task = new TakeDown { target = cc[1].gameObject };
+        if (rule == "no target")
+        {
+            // The same task ran before with the guard as its target (orders blocked), and now its target is empty.
+            cc[0].BlockOrders(true);
+            RunTree(cc[0].gameObject, task);
+            cc[0].BlockOrders(false);
+            task.target.Value = null;
+        }
+        Assert.Equal(TaskStatus.Failure, RunTree(cc[0].gameObject, task));
         Host.RunFor(1f);
         Assert.Equal(rule != "dead", cc[1].IsAlive());
         Assert.Equal(Vector3.zero, cc[0].transform.position);

@@ -17,6 +17,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX {
 
 		public override void OnStart() {
 			cc = GetDefaultGameObject(character.Value).GetComponent<CharacterControl>();
+			cctarget = null;
 			if(target.Value != null){
 				cctarget = target.Value.GetComponent<CharacterControl>();
 			}
