@@ -22,6 +22,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 		{
 			cc = GetDefaultGameObject(character.Value).GetComponent<CharacterControl>();
 
+			cctarget = null;
 			if (target.Value != null)
 			{
 				cctarget = target.Value.GetComponent<CharacterControl>();

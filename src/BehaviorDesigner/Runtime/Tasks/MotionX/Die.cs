@@ -37,7 +37,6 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 				else
 				{
 					cc.Die();
-					waitForCompletion.Value = false;
 					animComplete = true;
 				}
 			}

@@ -34,6 +34,10 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 		
 		public override TaskStatus OnUpdate()
 		{
+			if (camMan == null)
+			{
+				return TaskStatus.Failure;
+			}
 			if (waitForCompletion.Value && camMan != null)
 			{
 				moveComplete = !camMan.IsFading();

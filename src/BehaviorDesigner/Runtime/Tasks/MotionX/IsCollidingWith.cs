@@ -14,6 +14,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 		public override void OnStart()
 		{
 			_source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
+			_target = null;
 			if (target.Value != null)
 			{
 				_target = target.Value.GetComponent<CharacterControl>();

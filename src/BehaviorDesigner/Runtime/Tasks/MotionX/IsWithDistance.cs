@@ -18,6 +18,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 		{
 			_source = GetDefaultGameObject(source.Value).GetComponent<CharacterControl>();
 			
+			_target = null;
 			if (target.Value != null)
 			{
 				_target = target.Value.GetComponent<CharacterControl>();

@@ -38,6 +38,10 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX {
 
 		public override TaskStatus OnUpdate() {
 
+			if (_oi == null) {
+				return TaskStatus.Failure;
+			}
+
 			if (waitForCompletion.Value && _oi != null) {
 				_waitComplete = !_oi.IsBusy ();
 			}
