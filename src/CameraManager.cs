@@ -121,7 +121,7 @@ public class CameraManager : MonoBehaviour {
         _EnableCam(currentCamera, false);
         _EnableCam(cam, true);
 
-        prevCamera = currentCamera;
+        if (cam != currentCamera) prevCamera = currentCamera;
         currentCamera = cam;
     }
 
@@ -260,6 +260,7 @@ public class CameraManager : MonoBehaviour {
                 UpdateTime(time, deltaTime);
             }
             else if (guiTexture.enabled) {
+                FadeToColor(From, To, 1);
                 if (To == Color.clear) {
                     guiTexture.enabled = false;
                 }

@@ -71,6 +71,7 @@ public class CompositeInteraction : ObjectInteraction {
 							}
 						}
 				}
+				yield return null;
 			}
 		}
 		

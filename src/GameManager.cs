@@ -114,7 +114,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public void ResumeGame(){
-		Time.timeScale = 1;
+		Time.timeScale = startTimescale;
 		_ui.ShowPausedUI(false);
 
 	}

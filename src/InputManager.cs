@@ -96,7 +96,7 @@ public class InputManager : MonoBehaviour {
 		// handle clear of tap positionas when we right click
 		if(Input.GetMouseButtonDown(1)){
 			lastTap = null;
-			lastClickTime = Time.time;
+			lastClickTime = 0;
 		}
 	}
 

@@ -84,10 +84,10 @@ public class QuickGameManager : MonoBehaviour {
 		yield return new WaitForEndOfFrame();
 		// These four levels keep the player's scene position. Every other level redraws until it
 		// hits an unused non-sniper marker and claims it, so no later pick lands on the same
-		// marker.
+		// marker; with none free the player keeps the scene position.
 		if (currentLevelID != "alpha" && currentLevelID != "bravo" && currentLevelID != "golf" && currentLevelID != "kilo") {
 			RandomMarker rm = null;
-			while (rm == null) {
+			while (rm == null && System.Array.Exists(RandomMarker._rm, m => !m.isUsed && !m.isSniperPos)) {
 				rm = RandomMarker._rm[UnityEngine.Random.Range(0, RandomMarker._rm.Length)];
 				if (!rm.isUsed) {
 					if (rm.isSniperPos) {
@@ -99,7 +99,7 @@ public class QuickGameManager : MonoBehaviour {
 					rm = null;
 				}
 			}
-			GameManager.instance.currentPlayer.MoveNoNavigation(rm.transform, 0, false);			
+			if (rm != null) GameManager.instance.currentPlayer.MoveNoNavigation(rm.transform, 0, false);			
 		} 
 	}
 
@@ -147,10 +147,10 @@ public class QuickGameManager : MonoBehaviour {
 
 		if (lastCount == -1) lastCount = _gm.GetAliveNPCsCount();
 
-		// Any change in the count adds exactly one kill, so a drop from 5 to 3 in one frame
-		// records 1.
+		// A drop in the count adds one kill per NPC lost, so a drop from 5 to 3 in one frame
+		// records 2; a rise records none.
 		if (lastCount != _gm.GetAliveNPCsCount()) {			
-			PlayerPrefs.SetInt("quick_game.kills", PlayerPrefs.GetInt("quick_game.kills", 0)+1);
+			PlayerPrefs.SetInt("quick_game.kills", PlayerPrefs.GetInt("quick_game.kills", 0)+System.Math.Max(0, lastCount-_gm.GetAliveNPCsCount()));
 			PlayerPrefs.Save();
 			lastCount = _gm.GetAliveNPCsCount();
 		}

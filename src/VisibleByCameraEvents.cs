@@ -125,7 +125,7 @@ public class VisibleByCameraEvents : MonoBehaviour
             Vector3 dir = cp.position - rayOrigin;
             Debug.DrawRay(rayOrigin, dir, Color.red, 4f);
 
-            if (Physics.Raycast(Camera.main.transform.position, dir, out hit))
+            if (Physics.Raycast(rayOrigin, dir, out hit))
             {
                 if (CharacterUtil.IsCharacter(hit.collider.gameObject) 
                     && CharacterUtil.GetCharacterRoot(hit.collider.gameObject) == character)

@@ -112,6 +112,8 @@ public class CameraAndSceneTests : TestBase
         Assert.Equal(before + 1, completed);
         Assert.True(main.enabled);
         Assert.Same(main, Camera.main);
+        Run(new SwitchCamera { previousCamera = true });
+        Assert.Same(close, manager.currentCamera);
     }
 
     [Fact]
@@ -222,6 +224,11 @@ public class CameraAndSceneTests : TestBase
         box.size = new Vector3(3, 4, 0.2f);
         Host.RunFor(0.05f);
         Assert.Equal(TaskStatus.Success, events.onCovered.ExecutionStatus);
+        // The manager's camera at the side sees the guard past the wall, while the main camera still renders.
+        events.onUncovered = GameBuilder.Tree(events.gameObject, false);
+        manager.currentCamera = close;
+        Host.RunFor(0.05f);
+        Assert.Equal(TaskStatus.Success, events.onUncovered.ExecutionStatus);
     }
 
     [Fact]

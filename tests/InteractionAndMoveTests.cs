@@ -127,6 +127,13 @@ public class InteractionAndMoveTests : TestBase
         composite.StopInteraction();
 
         Assert.Equal(order, string.Join(",", log.GetRange(0, System.Math.Min(7, log.Count))));
+
+        // Empty slots finish at once: a loop over them still runs frame by frame until stopped.
+        composite.interactionList = new ObjectInteraction[3];
+        composite.Interact(player.gameObject, Vector3.zero);
+        Host.RunFor(0.5f);
+        Assert.Equal(loop, composite.IsBusy());
+        composite.StopInteraction();
     }
 
     [Fact]

@@ -161,6 +161,15 @@ public class MenuAndLevelTests : TestBase
     }
 
     [Fact]
+    public void EnemiesAndPlayerBeyondTheFreeMarkersOfTheirKindStayPut()
+    {
+        StartQuickGame("quick", 4, () => QuickGameManager.i_nrOfSnipers = 2);
+
+        Assert.Equal(6, GameManager.instance.GetAliveNPCsCount());
+        Assert.All(Object.FindObjectsOfType<RandomMarker>(), m => Assert.True(m.isUsed));
+    }
+
+    [Fact]
     public void NamedLevelsKeepThePlayersScenePosition()
     {
         StartQuickGame("alpha", 2);
@@ -170,7 +179,7 @@ public class MenuAndLevelTests : TestBase
     }
 
     [Fact]
-    public void EachDropInAliveNpcsCountsOneKillAndTheLastCompletesTheLevelOnce()
+    public void EachNpcLostCountsOneKillAndTheLastCompletesTheLevelOnce()
     {
         StartQuickGame("quick", 2);
         CharacterControl[] npcs = GameManager.instance.GetAliveNPCs();
@@ -178,19 +187,19 @@ public class MenuAndLevelTests : TestBase
         npcs[0].Die();
         npcs[1].Die();
         Host.Frame();
-        Assert.Equal(1, PlayerPrefs.GetInt("quick_game.kills", 0));
+        Assert.Equal(2, PlayerPrefs.GetInt("quick_game.kills", 0));
         Assert.Equal("1", GameObject.Find("UI/Canvas/NpcCounter").GetComponent<Text>().text);
         Object.FindObjectOfType<QuickGameManager>().TestLevelComplete();
         Host.RunFor(0.5f);
 
-        Assert.Equal(2, PlayerPrefs.GetInt("quick_game.kills", 0));
+        Assert.Equal(3, PlayerPrefs.GetInt("quick_game.kills", 0));
         Assert.Equal(1, PlayerPrefs.GetInt("quick.completed", 0));
         Assert.True(GameObject.Find("UI/Canvas/LevelComplete").activeSelf);
         Assert.Equal(1, PlayerPrefs.GetInt("quick_game.completed", 0));
         Text kills = new GameObject("Kills").AddComponent<Text>();
         kills.gameObject.AddComponent<KillsCountUI>();
         Host.Frame();
-        Assert.Equal("KILLS: 2", kills.text);
+        Assert.Equal("KILLS: 3", kills.text);
     }
 
     [Theory]
