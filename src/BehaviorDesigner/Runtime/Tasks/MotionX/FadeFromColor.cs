@@ -38,7 +38,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 			{
 				return TaskStatus.Failure;
 			}
-			if (waitForCompletion.Value && camMan != null)
+			if (waitForCompletion.Value)
 			{
 				moveComplete = !camMan.IsFading();
 			}

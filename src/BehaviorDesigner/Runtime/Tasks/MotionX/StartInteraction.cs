@@ -42,7 +42,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX {
 				return TaskStatus.Failure;
 			}
 
-			if (waitForCompletion.Value && _oi != null) {
+			if (waitForCompletion.Value) {
 				_waitComplete = !_oi.IsBusy ();
 			}
 
