@@ -36,9 +36,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 				return TaskStatus.Failure;
 			}
 
-			bool rs = _source.CanSee(_target);
-
-			return rs ? TaskStatus.Success : TaskStatus.Failure;
+			return _source.CanSee(_target) ? TaskStatus.Success : TaskStatus.Failure;
 		}
 
 		public override void OnReset()

@@ -29,13 +29,13 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 				return TaskStatus.Failure;
 			}
 
-			CharacterControl rs = _source.CanSee(checkAlivePlayers.Value, checkDeadPlayers.Value, checkAliveNPCs.Value, checkDeadNPCs.Value);
+			CharacterControl seen = _source.CanSee(checkAlivePlayers.Value, checkDeadPlayers.Value, checkAliveNPCs.Value, checkDeadNPCs.Value);
 
-			if (rs != null) 
+			if (seen != null) 
 			{
 				if(storeSeen.IsShared)
 				{
-					storeSeen.Value = rs.gameObject;
+					storeSeen.Value = seen.gameObject;
 				}
 				return TaskStatus.Success;
 			}

@@ -10,16 +10,16 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 		public SharedFloat transitionTime = 1;
 		public SharedColor color = Color.black;
 		public SharedBool waitForCompletion = true;
-		private bool moveComplete;
+		private bool fadeComplete;
 
 		public override void OnStart()
 		{
 			camMan = GameManager.instance.GetCameraManager();
 			
-			moveComplete = true;
+			fadeComplete = true;
 			if (waitForCompletion.Value)
 			{
-				moveComplete = false;
+				fadeComplete = false;
 			}
 			
 			if (camMan != null)
@@ -40,9 +40,9 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 			}
 			if (waitForCompletion.Value)
 			{
-				moveComplete = !camMan.IsFading();
+				fadeComplete = !camMan.IsFading();
 			}
-			return moveComplete ? TaskStatus.Success : TaskStatus.Running;
+			return fadeComplete ? TaskStatus.Success : TaskStatus.Running;
 		}
 		
 		public override void OnReset()

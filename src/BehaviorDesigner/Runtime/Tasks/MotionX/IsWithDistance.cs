@@ -36,8 +36,7 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 				return TaskStatus.Failure;
 			}
 			
-			bool result = (Vector3.Distance(_source.GetPosition(), _target.GetPosition()) <= distance.Value) ? true : false;
-			return result ? TaskStatus.Success : TaskStatus.Failure;
+			return (Vector3.Distance(_source.GetPosition(), _target.GetPosition()) <= distance.Value) ? TaskStatus.Success : TaskStatus.Failure;
 		}
 		
 		public override void OnReset()

@@ -23,11 +23,11 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 			
 			if (cc != null)
 			{
-				var type = animationClip.Value as AnimationClip;
+				var clip = animationClip.Value as AnimationClip;
 				
 				if (animationClip.Value != null)
 				{
-					cc.OverrideAnimation(animationName.Value, type);
+					cc.OverrideAnimation(animationName.Value, clip);
 				}
 				else
 				{

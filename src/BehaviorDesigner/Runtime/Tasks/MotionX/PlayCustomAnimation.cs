@@ -28,11 +28,11 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 					animComplete = false;
 				}
 				
-				var type = animationClip.Value as AnimationClip;
+				var clip = animationClip.Value as AnimationClip;
 				
 				if (animationClip.Value != null)
 				{
-					cc.PlayCustomAnimation(type, crossFadeTime.Value, duration.Value);
+					cc.PlayCustomAnimation(clip, crossFadeTime.Value, duration.Value);
 				}
 				else
 				{

@@ -22,11 +22,11 @@ namespace BehaviorDesigner.Runtime.Tasks.MotionX
 			if (cc != null)
 			{
 			
-				var type = animationClip.Value as AnimationClip;
+				var clip = animationClip.Value as AnimationClip;
 				
 				if (animationClip.Value != null)
 				{
-					cc.PlayCustomAnimationLooped(type, crossFadeTime.Value);
+					cc.PlayCustomAnimationLooped(clip, crossFadeTime.Value);
 				}
 				else
 				{
