@@ -183,7 +183,7 @@ public class CharacterControl : MonoBehaviour
     /// <summary>
     /// 발사 시점의 샷거리
     /// </summary>
-	private float _distanceAimFromSholder;
+	private float _distanceAimFromShoulder;
 
     /// <summary>
     /// 총발사 대기 상황인지 체크하는 VALVE
@@ -339,7 +339,7 @@ public class CharacterControl : MonoBehaviour
     /// <summary>
     /// 캐릭터 충돌처리 리스트
     /// </summary>
-    List<CharacterControl> characterCollions = new List<CharacterControl>();
+    List<CharacterControl> characterCollisions = new List<CharacterControl>();
     /// <summary>
     /// true (Character is alive status)
     /// </summary>
@@ -1097,8 +1097,8 @@ public class CharacterControl : MonoBehaviour
         if (w.weaponAnim != CharacterItem.WeaponAnim.Custom)
         {
             animator.SetBool("weapon", true);
-            animator.SetBool("pistol", (w.weaponAnim == CharacterItem.WeaponAnim.PistolIK ? true : false));
-            animator.SetBool("rifle", (w.weaponAnim == CharacterItem.WeaponAnim.RifleIK ? true : false));
+            animator.SetBool("pistol", w.weaponAnim == CharacterItem.WeaponAnim.PistolIK);
+            animator.SetBool("rifle", w.weaponAnim == CharacterItem.WeaponAnim.RifleIK);
             animator.SetBool("aim", false);
             animator.SetBool("shoot", false);
             animator.SetBool("reload", false);
@@ -1129,9 +1129,7 @@ public class CharacterControl : MonoBehaviour
 
         if (HasWeaponItem(id))
         {
-            CharacterItem w = GetItem(id);
-
-            StartCoroutine(_WeaponDrawImpl(w));
+            StartCoroutine(_WeaponDrawImpl(GetItem(id)));
         }
     }
 
@@ -1235,7 +1233,7 @@ public class CharacterControl : MonoBehaviour
         ikHandle sHandR = _SysTakeIkHandle(ikHandle.BodyPart.RightHand, true);
     }
 
-    IEnumerator _RunimIKImpl()
+    IEnumerator _RunAimIKImpl()
     {
         _isCompletingAnimation = true;
         _ConfirmMode(CharacterMode.Aim);
@@ -1281,7 +1279,7 @@ public class CharacterControl : MonoBehaviour
             Vector3 p2 = wBase.transform.position;
             p2.y = 0;
 
-            _distanceAimFromSholder = Vector3.Distance(p1, p2);
+            _distanceAimFromShoulder = Vector3.Distance(p1, p2);
 
             ikHandle sHandR = weaponControl_IK(ikHandle.BodyPart.RightHand);
             ikHandle sHandL = null;
@@ -1582,7 +1580,7 @@ public class CharacterControl : MonoBehaviour
         Vector3 p2 = wBase.transform.position;
         p2.y = 0;
 
-        _distanceAimFromSholder = Vector3.Distance(p1, p2);
+        _distanceAimFromShoulder = Vector3.Distance(p1, p2);
 
         ikHandle sHandR = weaponControl_IK(ikHandle.BodyPart.RightHand);
         ikHandle sHandL = null;
@@ -1733,7 +1731,7 @@ public class CharacterControl : MonoBehaviour
         v.y = tw.position.y;
         _helper.transform.LookAt(v);
 
-        _helper.transform.Translate(0, 0, _distanceAimFromSholder);
+        _helper.transform.Translate(0, 0, _distanceAimFromShoulder);
         v = _helper.transform.position;
         v.y = tw.position.y;
         _helper.transform.position = v;
@@ -1982,8 +1980,8 @@ public class CharacterControl : MonoBehaviour
         if (w.weaponAnim != CharacterItem.WeaponAnim.Custom)
         {
             animator.SetBool("weapon", true);
-            animator.SetBool("pistol", (w.weaponAnim == CharacterItem.WeaponAnim.PistolIK ? true : false));
-            animator.SetBool("rifle", (w.weaponAnim == CharacterItem.WeaponAnim.RifleIK ? true : false));
+            animator.SetBool("pistol", w.weaponAnim == CharacterItem.WeaponAnim.PistolIK);
+            animator.SetBool("rifle", w.weaponAnim == CharacterItem.WeaponAnim.RifleIK);
             animator.SetBool("aim", false);
             animator.SetBool("shoot", false);
             animator.SetBool("reload", false);
@@ -2364,8 +2362,8 @@ public class CharacterControl : MonoBehaviour
 
         if (_keepDragging && Vector3.Distance(limb.position, this.transform.position)<2)
         {
-            bool wasCroucned = IsCrouched();
-            if (!wasCroucned)
+            bool wasCrouched = IsCrouched();
+            if (!wasCrouched)
             {
                 SetStance(CharacterStance.Crouch);
                 while (!IsCrouched())
@@ -2406,7 +2404,7 @@ public class CharacterControl : MonoBehaviour
             drb.Release();
 
 
-            if (!wasCroucned)
+            if (!wasCrouched)
             {
                 SetStance(CharacterStance.Normal);
                 while (IsCrouched())
@@ -2588,7 +2586,7 @@ public class CharacterControl : MonoBehaviour
     {
         Animator an = this.GetComponent<Animator>();
 
-        Transform head = an.GetBoneTransform(HumanBodyBones.LeftFoot);
+        Transform leftFoot = an.GetBoneTransform(HumanBodyBones.LeftFoot);
 
         ikHandle sHand = _SysTakeIkHandle(ikHandle.BodyPart.LeftHand, true);
 
@@ -2796,7 +2794,7 @@ public class CharacterControl : MonoBehaviour
         }
 
         GameObject o = new GameObject(name + gameObject.name);
-        ikHandle ikh = (ikHandle)o.AddComponent<ikHandle>();
+        ikHandle ikh = o.AddComponent<ikHandle>();
         ikh.bodyPart = part;
 
         if (isSys)
@@ -2874,7 +2872,7 @@ public class CharacterControl : MonoBehaviour
         if (_selWeapon)
         {
             animator.SetBool("aim", true);
-            StartCoroutine(_RunimIKImpl());
+            StartCoroutine(_RunAimIKImpl());
         }
     }
 
@@ -3460,7 +3458,7 @@ public class CharacterControl : MonoBehaviour
     /// </summary>
     public bool IsColliding(CharacterControl colWith)
 	{
-		foreach (CharacterControl cc in characterCollions)
+		foreach (CharacterControl cc in characterCollisions)
 		{
 			if (cc==colWith)
 			{
@@ -3503,7 +3501,7 @@ public class CharacterControl : MonoBehaviour
         CharacterControl cc = other.gameObject.GetComponent<CharacterControl>();
         if (cc != null)
         {
-            characterCollions.Add(cc);
+            characterCollisions.Add(cc);
         }
         else
         {
@@ -3518,7 +3516,7 @@ public class CharacterControl : MonoBehaviour
         CharacterControl cc = other.gameObject.GetComponent<CharacterControl>();
         if (cc != null)
         {
-            characterCollions.Remove(cc);
+            characterCollisions.Remove(cc);
         }
         else
         {
