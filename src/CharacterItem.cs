@@ -391,7 +391,7 @@ public class CharacterItem : MonoBehaviour {
 			weaponObject.OnWeaponEndUse 	+= new WeaponBase.WeaponEvent(onEndWeapon);
 			weaponObject.OnWeaponFire 		+= new WeaponBase.WeaponEvent(onFireWeapon);
 			weaponObject.OnWeaponOutOfAmmo	+= new WeaponBase.WeaponEvent(onOutOfAmmo);
-			weaponObject.OnWeaponReload		+= new WeaponBase.WeaponWitParamEvent(onReloadWeapon);
+			weaponObject.OnWeaponReload		+= new WeaponBase.WeaponWithParamEvent(onReloadWeapon);
 		}
 	}
 
@@ -401,7 +401,7 @@ public class CharacterItem : MonoBehaviour {
 			weaponObject.OnWeaponEndUse 	-= new WeaponBase.WeaponEvent(onEndWeapon);
 			weaponObject.OnWeaponFire 		-= new WeaponBase.WeaponEvent(onFireWeapon);
 			weaponObject.OnWeaponOutOfAmmo	-= new WeaponBase.WeaponEvent(onOutOfAmmo);
-			weaponObject.OnWeaponReload		-= new WeaponBase.WeaponWitParamEvent(onReloadWeapon);
+			weaponObject.OnWeaponReload		-= new WeaponBase.WeaponWithParamEvent(onReloadWeapon);
 		}
 	}
 	

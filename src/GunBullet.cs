@@ -27,8 +27,8 @@ public class GunBullet : WeaponKitBase {
         {
             return;
         }
-        Vector3 localUp = transform.position - -transform.forward * Speed * Time.fixedDeltaTime;
-        _rb.MovePosition(localUp);
+        Vector3 nextPosition = transform.position - -transform.forward * Speed * Time.fixedDeltaTime;
+        _rb.MovePosition(nextPosition);
         _Time += Time.fixedDeltaTime;
         if (_Time > LifeTime)
         {

@@ -107,7 +107,7 @@ public class GunWeapon : WeaponBase {
     private Transform[] _PointEffect;
     private RaycastHit Hit;
     /// <summary>
-    /// Distance of the last ray hit found by RacasyHitCheck; it keeps its old value on frames with
+    /// Distance of the last ray hit found by RaycastHitCheck; it keeps its old value on frames with
     /// no hit.
     /// </summary>
     private float RaycastHitLength;
@@ -222,10 +222,9 @@ public class GunWeapon : WeaponBase {
         }
         else if (AttackType == AttackState.RandomAttack)
         {
-            int PointCount = FirePoint.Length;
             // The int overload of Random.Range leaves out the upper bound, so the index is always
             // a valid FirePoint slot.
-            int FireRandomPoint = Random.Range(0, PointCount);
+            int FireRandomPoint = Random.Range(0, FirePoint.Length);
             BulletFire(FireRandomPoint);
             NotifyWeaponFireEvent();
         }
@@ -328,7 +327,7 @@ public class GunWeapon : WeaponBase {
 
     public void MakePointLaser()
     {
-        // Builds one marker per RaycastPoint; RacasyHitCheck and DestroyPointLaser depend on both
+        // Builds one marker per RaycastPoint; RaycastHitCheck and DestroyPointLaser depend on both
         // arrays having the same length.
         _PointEffect = new Transform[RaycastPoint.Length];
 
@@ -351,7 +350,7 @@ public class GunWeapon : WeaponBase {
         }
     }
 
-    void RacasyHitCheck()
+    void RaycastHitCheck()
     {
         for (int x = 0; x < RaycastPoint.Length; x++)
         {
@@ -370,7 +369,7 @@ public class GunWeapon : WeaponBase {
         ReloadDelay -= Time.deltaTime;
 
         // Runs every frame, even when the gun is not in use, so markers keep following the aim.
-        RacasyHitCheck();
+        RaycastHitCheck();
         if (IsWeaponInUse())
         {
             if (ReloadDelay < 0 && FireDelay > MaxFireDelayTime)

@@ -7,9 +7,9 @@ using UnityEngine;
 public abstract class WeaponBase : WeaponKitBase {
 
     public delegate void WeaponEvent();
-    public delegate void WeaponWitParamEvent(float val);
+    public delegate void WeaponWithParamEvent(float val);
     public event WeaponEvent OnWeaponFire;
-    public event WeaponWitParamEvent OnWeaponReload;
+    public event WeaponWithParamEvent OnWeaponReload;
     public event WeaponEvent OnWeaponOutOfAmmo;
     public event WeaponEvent OnWeaponBeginUse;
     public event WeaponEvent OnWeaponEndUse;

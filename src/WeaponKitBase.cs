@@ -73,9 +73,9 @@ public class WeaponKitBase : MonoBehaviour
 	// 외부 오브젝트 찾기 
 	protected GameObject GetOuterObject( Rigidbody rb )
 	{
-		CharacterControl go = CharacterUtil.GetCharacterRoot(rb.gameObject);
+		CharacterControl character = CharacterUtil.GetCharacterRoot(rb.gameObject);
 
-		if( go ) return go.gameObject;
+		if( character ) return character.gameObject;
 		
 		return rb.gameObject;
 	}
@@ -173,7 +173,7 @@ public class WeaponKitBase : MonoBehaviour
 	{
 		if(transform.gameObject.GetComponent("WeaponBarrelFunction"))
 		{
-			WeaponBarrelFunction BarrelFunction = transform.GetComponent<WeaponBarrelFunction>() as WeaponBarrelFunction;
+			WeaponBarrelFunction BarrelFunction = transform.GetComponent<WeaponBarrelFunction>();
 			
 			BarrelFunction.refGun = gunRef;
 		}
