@@ -8,16 +8,16 @@ using UnityEngine;
 
 public class CamSwapOrientation : MonoBehaviour {
 
-    private float ty;
-    private float ox;
-    private float oz;
+    private float startYaw;
+    private float startOffsetX;
+    private float startOffsetZ;
     private bool swapped;
     public void Start () {
-        ty = transform.eulerAngles.y;
+        startYaw = transform.eulerAngles.y;
         FollowCam fc = GetComponent<FollowCam>();
         if (fc) {
-            ox = fc.offset.x;
-            oz = fc.offset.z;
+            startOffsetX = fc.offset.x;
+            startOffsetZ = fc.offset.z;
         }
     }
     public void SwapOrientation () {
@@ -35,13 +35,13 @@ public class CamSwapOrientation : MonoBehaviour {
     public void ResetOrientation () {
         if (!swapped) return;
         Vector3 ve = transform.eulerAngles;
-        ve.y = ty;
+        ve.y = startYaw;
         transform.eulerAngles = ve;
 
         FollowCam fc = GetComponent<FollowCam>();
         if (fc) {
-            fc.offset.x = ox;
-            fc.offset.z = oz;
+            fc.offset.x = startOffsetX;
+            fc.offset.z = startOffsetZ;
         }
         swapped = false;
     }

@@ -3,7 +3,7 @@ using DG.Tweening;
 
 public class CameraManager : MonoBehaviour {
     public Camera currentCamera;
-    private Camera transisionCamera;
+    private Camera transitionCamera;
     private Camera mainCamera;
     private Camera prevCamera;
     private bool isSwitching = false;
@@ -40,10 +40,10 @@ public class CameraManager : MonoBehaviour {
         }
 
         // set up transition camera stuff
-        if (transisionCamera == null) {
+        if (transitionCamera == null) {
             GameObject go = new GameObject();
         
-            transisionCamera = (Camera)go.AddComponent<Camera>();
+            transitionCamera = go.AddComponent<Camera>();
             if (mainCamera.GetComponent<AudioListener>() != null) {
                 go.AddComponent<AudioListener>();
             }
@@ -51,9 +51,9 @@ public class CameraManager : MonoBehaviour {
                 go.AddComponent<GUILayer>();
             }
 
-            transisionCamera.name = "_transitionCam";
-            transisionCamera.transform.parent = transform;
-            transisionCamera.gameObject.SetActive(false);
+            transitionCamera.name = "_transitionCam";
+            transitionCamera.transform.parent = transform;
+            transitionCamera.gameObject.SetActive(false);
         }
     }
 
@@ -99,7 +99,7 @@ public class CameraManager : MonoBehaviour {
             _EnableCam(currentCamera, true);
         }
 
-        transisionCamera.gameObject.SetActive(false);
+        transitionCamera.gameObject.SetActive(false);
         isSwitching = false;
     }
 
@@ -137,23 +137,23 @@ public class CameraManager : MonoBehaviour {
 
         isSwitching = true;
 
-        _CopyCam(currentCamera, transisionCamera);
+        _CopyCam(currentCamera, transitionCamera);
 
         Vector3 endPos = cam.transform.position;
         Vector3 endRot = cam.transform.eulerAngles;
 
-        transisionCamera.gameObject.SetActive(true);
+        transitionCamera.gameObject.SetActive(true);
         _EnableCam(currentCamera, false);
 
-        _twMove = transisionCamera.transform.DOMove(endPos, transitionTime);
+        _twMove = transitionCamera.transform.DOMove(endPos, transitionTime);
         _twMove.SetUpdate(ignoreTimescale);
         _twFov = DOTween.To(delegate() {
-            return transisionCamera.fieldOfView;
+            return transitionCamera.fieldOfView;
         }, delegate(float x) {
-            transisionCamera.fieldOfView = x;
+            transitionCamera.fieldOfView = x;
         }, cam.fieldOfView, transitionTime);
         _twFov.SetUpdate(ignoreTimescale);
-        _twRotate = transisionCamera.transform.DORotate(endRot, transitionTime);
+        _twRotate = transitionCamera.transform.DORotate(endRot, transitionTime);
         _twRotate.SetUpdate(ignoreTimescale);
 
         _twMove.OnComplete(delegate() {
@@ -163,7 +163,7 @@ public class CameraManager : MonoBehaviour {
 
     private void _Complete(Camera cam) {
         _InstantSwitch(cam);
-        transisionCamera.gameObject.SetActive(false);
+        transitionCamera.gameObject.SetActive(false);
         isSwitching = false;
 
         if (OnSwitchComplete != null) OnSwitchComplete();

@@ -69,8 +69,8 @@ public class FollowCam : MonoBehaviour {
 
                 // check target movement
                 if (target.position != lastTargetPos) {
-                    Vector3 dest = target.position - lastTargetPos;
-                    transform.Translate(dest, Space.World);
+                    Vector3 targetMove = target.position - lastTargetPos;
+                    transform.Translate(targetMove, Space.World);
                 }
 
                 // store last position

@@ -241,7 +241,7 @@ public class GameManager : MonoBehaviour {
 		deadPlayers.Remove(cc);
 	}
 
-	void DebuStatus(){
+	void DebugStatus(){
 		Debug.Log( "~~~~~~~Character Indexing Server~~~~~~~~" );
 		Debug.Log( "ALL: " + allCharacters.Count );
 		Debug.Log( "Alive Plr: " + alivePlayers.Count );

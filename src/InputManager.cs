@@ -20,7 +20,7 @@ public class InputManager : MonoBehaviour {
 	private bool pressed = false;
 	private bool dragging = false;
 	private Vector3 pressPos = Vector3.zero;
-	private float draggingMarging = 12;
+	private float draggingMargin = 12;
 	private bool skipTakedownselect = false;
 
 	private bool downOverUI = false;
@@ -87,7 +87,7 @@ public class InputManager : MonoBehaviour {
 		}
 
 		if(pressed && !dragging){
-			if(Vector3.Distance(Input.mousePosition, pressPos) > draggingMarging){
+			if(Vector3.Distance(Input.mousePosition, pressPos) > draggingMargin){
 				dragging = true;
 			}
 		}

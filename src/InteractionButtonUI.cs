@@ -29,9 +29,9 @@ public class InteractionButtonUI : MonoBehaviour {
 		}
 
 		// hide the follow graphics..
-		GameObject tdt = GameObject.Find("takeDownSelector");
-		if(tdt){
-			tdt.SetActive(false);
+		GameObject takeDownSelector = GameObject.Find("takeDownSelector");
+		if(takeDownSelector){
+			takeDownSelector.SetActive(false);
 		}
 
 		if(isCancelUI){
