@@ -7,7 +7,7 @@ public class DragRigidbodyHelper : MonoBehaviour {
 	
 	public void Attach(Transform t, Rigidbody connectedBody) {
 		_attach = t;
-		InitComponenents(connectedBody);
+		InitComponents(connectedBody);
 		
 		if(!enabled) {
 			enabled = true;
@@ -23,7 +23,7 @@ public class DragRigidbodyHelper : MonoBehaviour {
 		}
 	}
 	
-	private void InitComponenents(Rigidbody connectedBody) {
+	private void InitComponents(Rigidbody connectedBody) {
 		_rb = GetComponent<Rigidbody>();
 		if(_rb == null) {
 			_rb = gameObject.AddComponent<Rigidbody>();

@@ -58,9 +58,9 @@ public class TakeDownCutscene : MonoBehaviour {
 		_bt.SetVariable(name, sv);
 	}
 
-	private void SetObject(string name, Object go) {
+	private void SetObject(string name, Object obj) {
 		var sv = (SharedObject)_bt.GetVariable(name);
-		sv.Value = go;
+		sv.Value = obj;
 		_bt.SetVariable(name, sv);
 	}
 

@@ -78,7 +78,7 @@ public class ikHandle : MonoBehaviour
             }
             else
             {
-                EasyOut(easeOut, 0f, 0f, true);
+                EaseOut(easeOut, 0f, 0f, true);
             }
         }
     }
@@ -282,7 +282,7 @@ public class ikHandle : MonoBehaviour
         }
     }
 
-    public void EasyOut(float duration, float posWeight = 0f, float rotWeight = 0f, bool release = false)
+    public void EaseOut(float duration, float posWeight = 0f, float rotWeight = 0f, bool release = false)
     {
         if (duration > 0f)
         {

@@ -22,8 +22,8 @@ namespace RootMotion {
             // The dot product's sign shows whether the rotation axis points with or against the
             // given axis. A negative sign flips the angle so the turn keeps its direction about
             // axis, and any tilt of the original axis is dropped.
-            float ma = Vector3.Dot(axisV, axis);
-            if (ma < 0f) angle = -angle;
+            float dot = Vector3.Dot(axisV, axis);
+            if (dot < 0f) angle = -angle;
             
             return Quaternion.AngleAxis(angle, axis);
         }

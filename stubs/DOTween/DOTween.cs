@@ -175,8 +175,7 @@ namespace DG.Tweening
         // Called by the frame loop once per frame, right after the scripts' Update messages.
         internal static void Step(float deltaTime, float unscaledDeltaTime)
         {
-            Tween[] running = tweens.ToArray();
-            foreach (Tween tween in running)
+            foreach (Tween tween in tweens.ToArray())
             {
                 if (!tween.active)
                 {
