@@ -31,81 +31,81 @@ public class CharacterItem : MonoBehaviour {
 		Body
 	};
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public WeaponAnim weaponAnim = WeaponAnim.PistolIK;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public WeaponBase weaponObject;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public Transform drawnLocation;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public Transform ammoLocation;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public Transform holsterLocation;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public float useDuration = 0;
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public WeaponCharacterAim defaultCharacterAim = WeaponCharacterAim.Body;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public bool isAimDoubleHanded = true;
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public float holsterSpeed = 0.5f;
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public float kickBackHorizontal = 0.5f;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public float kickBackVertial = 0.25f;
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public bool requiresAmmoInventory = false;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public bool ammoAutoReload = true;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public float duration = 0;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public float range;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public float cooldown = 0;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public float level;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public int useLimit = -1;
 	
-	[HideConditional("type", 2, 1)]
+	[HideConditional("type", (int)CharacterItemType.AmmoPack, (int)CharacterItemType.Weapon)]
 	public string ammoType;
-	[HideConditional("type", 2)]
+	[HideConditional("type", (int)CharacterItemType.AmmoPack)]
 	public bool destroyWhenConsumed;
 	
 	[Header("Behaviors")]
 	public BehaviorTree onChangeOwner;
 	
-	[HideConditional("type", 0, 1)]
+	[HideConditional("type", (int)CharacterItemType.Generic, (int)CharacterItemType.Weapon)]
 	public BehaviorTree onUseBegin;
 	
-	[HideConditional("type", 0, 1)]
+	[HideConditional("type", (int)CharacterItemType.Generic, (int)CharacterItemType.Weapon)]
 	public BehaviorTree onUseEnd;
 	
-	[HideConditional("type", 2)]
+	[HideConditional("type", (int)CharacterItemType.AmmoPack)]
 	public BehaviorTree onConsumeAmmo;
 	
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public BehaviorTree onWeaponFire;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public BehaviorTree onWeaponDraw;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public BehaviorTree onWeaponHolster;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public BehaviorTree onWeaponOutOfAmmo;
-	[HideConditional("type", 1)]
+	[HideConditional("type", (int)CharacterItemType.Weapon)]
 	public BehaviorTree onWeaponReload;
 	
-	[HideConditional("type", 0)]
+	[HideConditional("type", (int)CharacterItemType.Generic)]
 	public BehaviorTree onCooldown;
 	
 	[Comment("CharacterItem Behaviors support specific runtime variables. Use button below to easily create Behaviors with the supported variables pre-configured.")]

@@ -58,15 +58,15 @@ public class GunWeapon : WeaponBase {
     /// These attributes show or hide each field in the inspector by the gunType enum value, so only
     /// the settings for that gun kind are shown.
     /// </summary>
-    [HideConditional("gunType", new int[] { 0, 2 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast, (int)GunType.Cannon })]
     public float RigidBodyHitForce;
-    [HideConditional("gunType", new int[] { 0, 2 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast, (int)GunType.Cannon })]
     public float RigidBodyHitRadious;
-    [HideConditional("gunType", new int[] { 0, 2 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast, (int)GunType.Cannon })]
     public GameObject HitEffect;
-    [HideConditional("gunType", new int[] { 0, 2 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast, (int)GunType.Cannon })]
     public GameObject FireSound;
-    [HideConditional("gunType", new int[] { 0, 2 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast, (int)GunType.Cannon })]
     public float RaycastMaxLength;
 
     /// <summary>
@@ -75,11 +75,11 @@ public class GunWeapon : WeaponBase {
     /// </summary>
     public float randomizeLineOfFire = 2.0f;
 
-    [HideConditional("gunType", new int[] { 1 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Projectile })]
     public Transform Bullet;
-    [HideConditional("gunType", new int[] { 1 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Projectile })]
     public AttackState AttackType;
-    [HideConditional("gunType", new int[] { 0 })]
+    [HideConditional("gunType", new int[] { (int)GunType.Raycast })]
     public BulletKind _BulletKind = BulletKind.ExplosiveOnlyTarget;
 
     [Header("Cartridges & Muzzle (Optional)")]
